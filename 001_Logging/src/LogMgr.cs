@@ -7,6 +7,8 @@ using log4net.Config;
 using log4net.Repository;
 using log4net.Repository.Hierarchy;
 
+[assembly: XmlConfigurator(ConfigFile = "Logging.dll.log4net", Watch = true)]
+
 namespace Logging
 {
     public enum LogLevel
@@ -15,7 +17,8 @@ namespace Logging
         Info,
         Warning,
         Error,
-        Fatal
+        Fatal,
+        Off
     }
 
     public static class LogMgr

@@ -284,7 +284,7 @@ namespace LyncAddOnDemon
                         _lastCheckTime = now;
                         _AddonOKEvent.Reset();
 
-                        LogMgr.LogMessage("LyncAddon is alive!....", LogLevel.DEBUG_LOGGING);
+                        LogMgr.LogMessage("LyncAddon is alive!....", LogLevel.Debug);
                     }
                     else
                     {

@@ -124,7 +124,7 @@ namespace LyncAddOn.Manager
                 // a value outside the enum still casts and is passed on unchecked.
                 ShareType type = (ShareType)((int)lParam);
                 LogMgr.LogMessage("Receive Command from lync menu: " + 
-                    wParam.ToString("x") +" -- " + type.ToString(), LogLevel.DEBUG);
+                    wParam.ToString("x") +" -- " + type.ToString(), LogLevel.Debug);
 
                 if (OnShareCommand != null)
                     OnShareCommand(wParam, type);
@@ -167,7 +167,7 @@ namespace LyncAddOn.Manager
         {
             if (hWndLyncMainWnd == IntPtr.Zero)
             {
-                LogMgr.LogMessage("Lync main window handle is empty !", LogLevel.ERROR);
+                LogMgr.LogMessage("Lync main window handle is empty !", LogLevel.Error);
                 return false;
             }
 
