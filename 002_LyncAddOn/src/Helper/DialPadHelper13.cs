@@ -196,7 +196,7 @@ namespace LyncAddOn.Helper
                     if (retVal != 0)
                         return;
 
-                    string name = acc.get_accName(0);
+                    string name = acc[0];
                     int state = (int)acc.get_accState(0);
                     string value = acc.get_accValue(0);
 

@@ -279,7 +279,7 @@ namespace LyncAddOn.Manager
             {
                 // Child id 0 (CHILDID_SELF) asks for the name of the object itself rather than one
                 // of its children.
-                strName = accObj.get_accName(0);
+                strName = accObj[0];
             }
 
             return strName;

@@ -122,6 +122,8 @@ namespace LyncAddOn.View
             style &= ~(int)Win32Helper.WindowStyles.WS_SYSMENU;
             style |= (int)Win32Helper.WindowStyles.WS_CHILD;
             Win32Helper.SetWindowLong(hwnd, (int)Win32Helper.GetWindowLongFields.GWL_STYLE, style);
+
+            ((ContentViewModel)DataContext).WindowLoaded.Execute(new Tuple<object, EventArgs>(this, e));
         }                    
     }
 }

@@ -1,4 +1,3 @@
-using App;
 using System.Windows;
 
 namespace LyncAddOn.View
@@ -13,7 +12,7 @@ namespace LyncAddOn.View
             InitializeComponent();
 
             // Prefills the text box with the configured server address so the user only edits it.
-            this.TxtServer.Text = AppConfig.AppSettings.Settings["SERVER_ADDRESS"].Value;
+            this.TxtServer.Text = App.AppConfig.AppSettings.Settings["SERVER_ADDRESS"].Value;
         }
 
         private void BtnCancel_Click(object sender, RoutedEventArgs e)

@@ -331,7 +331,7 @@ namespace LyncAddOn.ViewModel
             set { _disconnectCode = value; OnPropertyChanged("DisconnectCode"); }
         }
 
-        CallLicenseStatus _callLicStatus = CallLicenseStatus.licensed;
+        CallLicenseStatus _callLicStatus = CallLicenseStatus.SUCCESS;
         public CallLicenseStatus CallLicStatus
         {
             get { return _callLicStatus; }
@@ -1013,6 +1013,10 @@ namespace LyncAddOn.ViewModel
                 if (cStatus == ContentConnectionStatus.IDLE)
                 {
                     ContentBrowser.Instance.HideFullScreenToolTip();
+                }
+                else if (cStatus == ContentConnectionStatus.RECEIVING)
+                {
+                    ContentBrowser.Instance.ShowFullScreenToolTip();
                 }
                 CurrentStatus = cStatus;
             }
