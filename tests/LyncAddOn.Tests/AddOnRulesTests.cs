@@ -1,4 +1,9 @@
+using System;
+using System.Collections;
+using System.IO;
 using System.Linq;
+using System.Resources;
+using System.Xml;
 
 using LyncAddOn.Constant;
 using LyncAddOn.Helper;
@@ -8,11 +13,30 @@ using Xunit;
 namespace LyncAddOn.Tests
 {
     /// <summary>
-    /// The add-on's rules that run without WPF: the saved password's encryption and the
-    /// message list that App shows.
+    /// The add-on's rules that run without WPF: the client strings its start reads, the saved
+    /// password's encryption and the message list that App shows.
     /// </summary>
     public class AddOnRulesTests
     {
+        /// <summary>
+        /// App.LoadLyncString reads both sections of the compiled-in LyncMUIStrings.xml into one
+        /// dictionary, which throws on an ID listed twice.
+        /// </summary>
+        [Fact]
+        public void ClientStringsHoldEveryResourceIdOnce()
+        {
+            var resources = new ResourceReader(typeof(AESCryptoUtil).Assembly.GetManifestResourceStream("LyncAddOn.g.resources"));
+            var entry = resources.Cast<DictionaryEntry>().Single(e => (string)e.Key == "resource/lyncmuistrings.xml");
+            var doc = new XmlDocument();
+            doc.Load((Stream)entry.Value);
+
+            var ids = doc.SelectNodes("//Lync2010/Language[@Code='0409']/StringItem").Cast<XmlNode>()
+                .Concat(doc.SelectNodes("//Lync2013/Language[@Code='0409']/StringItem").Cast<XmlNode>())
+                .Select(node => node.Attributes["ID"].Value).ToList();
+
+            Assert.Equal(Enum.GetNames(typeof(LyncResID)).OrderBy(id => id), ids.OrderBy(id => id));
+        }
+
         [Fact]
         public void SavedPasswordSurvivesEncryptThenDecrypt()
         {
