@@ -51,8 +51,11 @@ namespace LyncAddOn.Tests
         public void Dispose()
         {
             if (_service != null)
+            {
                 _service.RunOnStop();
-            Thread.Sleep(3500);
+                // Lets a tick already under way finish before its processes are ended.
+                Thread.Sleep(3500);
+            }
             if (_lync != null && !_lync.HasExited)
                 _lync.Kill();
             foreach (Process proc in Process.GetProcessesByName("LyncAddOn2013"))

@@ -122,8 +122,10 @@ namespace LyncAddOn.View
 
                 _content.PropertyChanged -= Content_PropertyChanged;
                 LyncClientManager.Instance.PluginMsgReceiveWnd.OnShareCommand -= OnShareCommand;
-                DialPadHelper13.Instance.OnDialKeyChanged -= OnDialKeyChanged;
-                DialPadHelper.Instance.OnDialKeyChanged -= OnDialKeyChanged;
+                if (App.IsLync2013Mode)
+                    DialPadHelper13.Instance.OnDialKeyChanged -= OnDialKeyChanged;
+                else
+                    DialPadHelper.Instance.OnDialKeyChanged -= OnDialKeyChanged;
                 LyncConversationManager.Instance.ConversationRemoved -= OnConversationRemoved;
                 Close();
             }));
