@@ -37,6 +37,22 @@ namespace LyncAddOn.Tests
             Assert.Equal(Enum.GetNames(typeof(LyncResID)).OrderBy(id => id), ids.OrderBy(id => id));
         }
 
+        /// <summary>
+        /// GlobalMessageManager takes a message's text from the language resource named after its
+        /// code, so every code the add-on or the content page can raise needs one.
+        /// </summary>
+        [Fact]
+        public void LanguageFileHoldsATextForEveryMessageCode()
+        {
+            var doc = new XmlDocument();
+            doc.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Lang_en-US.xaml"));
+            var keys = doc.DocumentElement.ChildNodes.OfType<XmlElement>()
+                .Where(node => node.InnerText.Trim().Length > 0)
+                .Select(node => node.GetAttribute("Key", "http://schemas.microsoft.com/winfx/2006/xaml")).ToList();
+
+            Assert.Empty(Enum.GetNames(typeof(MessageCode)).Where(code => code != "None").Except(keys));
+        }
+
         [Fact]
         public void SavedPasswordSurvivesEncryptThenDecrypt()
         {
