@@ -138,8 +138,17 @@ namespace LyncAddOnDemon
                     // Add-ons outside the active session get 4 s to exit before being killed.
                     if (!proc.WaitForExit(4000))
                     {
-                        proc.Kill();
-                        LogMgr.LogMessage("Wait for 4 seconds, and kill the Addon.");
+                        // An add-on that exits just before the kill makes Kill throw; the tick
+                        // must still reach the restart at its end.
+                        try
+                        {
+                            proc.Kill();
+                            LogMgr.LogMessage("Wait for 4 seconds, and kill the Addon.");
+                        }
+                        catch (Exception ex)
+                        {
+                            LogMgr.LogException(ex, "Kill Addon error.");
+                        }
                     }
                     else
                     {
@@ -156,8 +165,16 @@ namespace LyncAddOnDemon
                 {
                     if (proc.SessionId != activeSessionId)
                     {
-                        proc.Kill();
+                        try
+                        {
+                            proc.Kill();
+                        }
+                        catch (Exception ex)
+                        {
+                            LogMgr.LogException(ex, "Kill HookProxy error.");
+                        }
                     }
+                    proc.Dispose();
                 }
             }
 
@@ -177,6 +194,9 @@ namespace LyncAddOnDemon
                 _lastCheckTime = DateTime.Now;
             }
 
+
+            foreach (Process proc in lyncProcesses.Concat(pluginProcesss))
+                proc.Dispose();
 
             // OnStop only clears this flag, so monitoring ends after the tick in progress.
             if (!_serviceStoped)

@@ -43,9 +43,10 @@ namespace LyncAddOnDemon
                     return;
 
                 string v = Context.Parameters["AutoFind"];
-                // Any AutoFind value other than "false" (in any case) turns on auto-discovery.
+                // Any AutoFind value other than "false" (in any case), or none, turns on
+                // auto-discovery.
                 // Server is written only when auto-discovery is off.
-                bool b = (v.ToLower() == "false") ? false : true;
+                bool b = (v != null && v.ToLower() == "false") ? false : true;
                 configuration.AppSettings.Settings["AUTO_FIND_SERVER"].Value = b.ToString();
                 if (!b)
                 {
