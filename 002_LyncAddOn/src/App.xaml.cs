@@ -66,8 +66,9 @@ namespace LyncAddOn
         {
             Assembly result;
             string specifiedDllFile = "";
-            // Keeps the simple name, the text before the first comma of the full display name.
-            string assemblyName = args.Name.Substring(0, args.Name.IndexOf(","));
+            // Keeps the simple name, the text before the first comma of the full display name, or
+            // the whole name when it has none.
+            string assemblyName = args.Name.Split(',')[0];
 
             Assembly executingAssembly = Assembly.GetExecutingAssembly();
             AssemblyName[] referencedAssemblies = executingAssembly.GetReferencedAssemblies();
@@ -327,9 +328,8 @@ namespace LyncAddOn
                     {
                         Directory.CreateDirectory(cfgFileFolder);
                     }
-                    // The relative path depends on the current working directory being the install
-                    // folder.
-                    File.Copy(".\\LyncAddOn.exe.config", cfgFile);
+                    // Seeded from the install folder, whatever the current working directory is.
+                    File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LyncAddOn.exe.config"), cfgFile);
                 }
 
                 ExeConfigurationFileMap exeConfigurationFileMap = new ExeConfigurationFileMap();

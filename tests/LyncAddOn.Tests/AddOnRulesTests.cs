@@ -108,6 +108,7 @@ namespace LyncAddOn.Tests
             Assert.DoesNotContain(new UserMessage(MessageCode.TIMEOUT, MessageType.Provision, "third", null), list);
             Assert.DoesNotContain(new UserMessage(MessageCode.NETWORK_ERROR, MessageType.Provision, "site", null), list);
             Assert.Equal(new UserMessage(MessageCode.TIMEOUT), new UserMessage(MessageCode.TIMEOUT, MessageType.Provision, "", null));
+            Assert.Equal(new UserMessage(MessageCode.TIMEOUT), new UserMessage(MessageCode.TIMEOUT));
         }
     }
 }

@@ -130,8 +130,8 @@ namespace LyncAddOn.Manager
 
         /// <summary>
         /// Two messages are equal when MsgCode matches and MsgContent matches by ordinal
-        /// comparison. A null MsgContent on this side counts as empty and is written back through
-        /// the setter, so PropertyChanged fires during the comparison.
+        /// comparison. A null MsgContent counts as empty on either side; on this side it is written
+        /// back through the setter, so PropertyChanged fires during the comparison.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -140,7 +140,7 @@ namespace LyncAddOn.Manager
                 if (((UserMessage)obj).MsgCode == this.MsgCode)
                 {
                     if (this.MsgContent == null) this.MsgContent = string.Empty;
-                    return this.MsgContent.Equals(((UserMessage)obj).MsgContent);
+                    return this.MsgContent.Equals(((UserMessage)obj).MsgContent ?? string.Empty);
                 }
                 return false;
             }

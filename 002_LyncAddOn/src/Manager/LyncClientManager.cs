@@ -42,10 +42,10 @@ namespace LyncAddOn.Manager
             IntPtr lyncMainHwnd = Win32Helper.FindWindow("CommunicatorMainWindowClass", null);
             if (lyncMainHwnd != IntPtr.Zero)
                 return;
-            var lyncProcs = Process.GetProcessesByName(_clientModel.ProcName);
+            var lyncProcs = Process.GetProcessesByName(_clientModel.ProcName).Where(t => t.SessionId == Process.GetCurrentProcess().SessionId);
             if (lyncProcs != null && lyncProcs.Count() > 0)
             {
-                // With several matching processes the earliest started one is killed.
+                // Only this session's client is killed; with several, the earliest started one.
                 var lyncProc = lyncProcs.OrderBy(t => t.StartTime).First();
                 if (lyncProc != null)
                 {
@@ -151,8 +151,9 @@ namespace LyncAddOn.Manager
                             //Process lync and addon communicator dismatch issue: Lync has exit, Addon not exit
                             App.Current.Dispatcher.BeginInvoke(new Action(() => 
                             {
-                                // HookProxy is killed before shutdown, and only the first match.
-                                var hookProxy = Process.GetProcessesByName("HookProxy");
+                                // This session's HookProxy is killed before shutdown, and only the
+                                // first match.
+                                var hookProxy = Process.GetProcessesByName("HookProxy").Where(t => t.SessionId == Process.GetCurrentProcess().SessionId).ToArray();
                                 if (hookProxy.Length > 0)
                                     hookProxy[0].Kill();
 

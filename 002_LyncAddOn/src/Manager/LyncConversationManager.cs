@@ -56,13 +56,14 @@ namespace LyncAddOn.Manager
             int hasCode = e.Conversation.GetHashCode();
             LogMgr.LogMessage(string.Format("On Lync-Conversation Removed. --Hash=[{0}]", hasCode));
 
+            // Every added conversation got the participant handler, so it is detached from each
+            // removed one, tracked or not, and none holds a reference back to this manager.
+            e.Conversation.ParticipantAdded -= Conversation_ParticipantAdded;
+
             // Only tracked conversations raise the removed event, so subscribers never see
             // removals for conversations they were not told were added.
             if (_lstRMXConversation.Contains(e.Conversation))
             {
-                // Detach the participant handler before dropping the conversation so a removed
-                // conversation holds no reference back to this manager.
-                e.Conversation.ParticipantAdded -= Conversation_ParticipantAdded;
                 _lstRMXConversation.Remove(e.Conversation);
 
                 if (ConversationRemoved != null)

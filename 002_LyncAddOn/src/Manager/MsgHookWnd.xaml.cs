@@ -277,9 +277,9 @@ namespace LyncAddOn.Manager
 
             if (hr == Win32Helper.S_OK)
             {
-                // Child id 0 (CHILDID_SELF) asks for the name of the object itself rather than one
-                // of its children.
-                strName = accObj[0];
+                // The child id returned with the object names the element under the point; 0
+                // (CHILDID_SELF) stands for the object itself.
+                strName = accObj[result];
             }
 
             return strName;

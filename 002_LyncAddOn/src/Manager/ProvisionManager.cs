@@ -70,9 +70,10 @@ namespace LyncAddOn.Manager
             this.ProvisionModel.Password = passwordObj == null || string.IsNullOrEmpty(passwordObj.Value) ? string.Empty : Helper.AESCryptoUtil.Decrypt(passwordObj.Value);
 
             //自动发现服务器设置
-            string autoFindObj = App.AppConfig.AppSettings.Settings["AUTO_FIND_SERVER"].Value;
-            // Case-insensitive compare, so "True" and "TRUE" both enable auto-discovery.
-            this.ProvisionModel.AutoFindServer = autoFindObj.ToLower() == "true";
+            KeyValueConfigurationElement autoFindObj = App.AppConfig.AppSettings.Settings["AUTO_FIND_SERVER"];
+            // Case-insensitive compare, so "True" and "TRUE" both enable auto-discovery; an absent
+            // entry keeps the shipped default, on.
+            this.ProvisionModel.AutoFindServer = autoFindObj == null || autoFindObj.Value.ToLower() == "true";
 
             LyncClientManager.Instance.ClientModel.PropertyChanged += ClientModel_PropertyChanged;
             // Attached after the fields are loaded so the initial assignments above are not
@@ -86,13 +87,19 @@ namespace LyncAddOn.Manager
             {
                 case "SavePassword":
                     SaveToConfig("SAVE_PASSWORD",this.ProvisionModel.SavePassword.ToString());
+                    // Turning the option off also drops the stored password.
+                    if (!this.ProvisionModel.SavePassword)
+                    {
+                        SaveToConfig("PASSWORD", string.Empty);
+                    }
                     break;
                 case "UserName":
                     SaveToConfig("USER_NAME",this.ProvisionModel.UserName);
                     break;
                 case "Password":
-                    // Encrypted before saving so the config never holds the plain password.
-                    SaveToConfig("PASSWORD",Helper.AESCryptoUtil.Encrypt(this.ProvisionModel.Password));
+                    // Stored only while the option is on, and encrypted so the config never holds
+                    // the plain password.
+                    SaveToConfig("PASSWORD",this.ProvisionModel.SavePassword ? Helper.AESCryptoUtil.Encrypt(this.ProvisionModel.Password) : string.Empty);
                     break;
             }
         }
@@ -153,12 +160,12 @@ namespace LyncAddOn.Manager
             //自动发现服务器设置
             if (!this.ProvisionModel.AutoFindServer)
             {
-                // With auto-discovery off, the address comes from the config; this key must exist
-                // or the indexer returns null and Value throws.
-                string serverAddr = App.AppConfig.AppSettings.Settings["SERVER_ADDRESS"].Value;
+                // With auto-discovery off, the address comes from the config; without the key the
+                // address is left as it is.
+                KeyValueConfigurationElement serverAddr = App.AppConfig.AppSettings.Settings["SERVER_ADDRESS"];
                 if (serverAddr != null)
                 {
-                    this.ProvisionModel.ServerAddress = serverAddr;
+                    this.ProvisionModel.ServerAddress = serverAddr.Value;
                 }
 
                 return;

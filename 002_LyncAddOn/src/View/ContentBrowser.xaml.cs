@@ -91,6 +91,7 @@ namespace LyncAddOn.View
         public void ShowFullScreenToolTip()
         {
             FullScreenToolTip.IsOpen = false;
+            _tooltipProgramShow = false;
             _tooltipTimer.Interval = _tooltipFirstShowDelay;
             _tooltipTimer.Start();
         }
@@ -99,6 +100,8 @@ namespace LyncAddOn.View
         {
             FullScreenToolTip.IsOpen = false;
             _tooltipTimer.Enabled = false;
+            // The hint is closed, so the next elapse must open it again.
+            _tooltipProgramShow = false;
         }
 
         private void BtnFullScreenMode_Click(object sender, RoutedEventArgs e)

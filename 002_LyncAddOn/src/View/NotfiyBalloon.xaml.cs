@@ -71,7 +71,8 @@ namespace LyncAddOn.View
             Logging.LogMgr.LogMessage("Stop counting Login time out for error message show.");
             this.Visibility = System.Windows.Visibility.Visible;
             // Auto-hide applies only to times over 100 ms; 0 or smaller leaves the balloon up
-            // until closed or clicked.
+            // until closed or clicked, so an earlier message's hide is stopped first.
+            _hideTimer.Stop();
             if (stayTime > 100)
             {
                 _hideTimer.Interval = stayTime;

@@ -171,10 +171,9 @@ namespace LyncAddOn.View
                     bool isInScreen = false;
                     foreach (var screen in System.Windows.Forms.Screen.AllScreens)
                     {
-                        // Needs an exact match with the top row of a screen's working area. The
-                        // working area leaves out the taskbar, so with the taskbar docked at the
-                        // top that row sits just below it.
-                        if (screen.WorkingArea.Top == _cursorLocation.Y)
+                        // Needs an exact match with the top row of a screen's bounds, where the
+                        // bar is placed, even with the taskbar docked at the top.
+                        if (screen.Bounds.Top == _cursorLocation.Y)
                         {
                             isInScreen = true;
                             break;

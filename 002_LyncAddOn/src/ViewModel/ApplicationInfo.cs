@@ -150,7 +150,7 @@ namespace LyncAddOn.ViewModel
 
             // FromHbitmap copies the pixels, so the GDI handles can be released right after.
             Bitmap windowBmp = Bitmap.FromHbitmap(bmpHandle);
-            Win32Helper.DeleteDC(hScreenDc);
+            Win32Helper.ReleaseDC(hWnd, hScreenDc);
             Win32Helper.DeleteDC(windowDc);
             Win32Helper.DeleteObject(bmpHandle);
 
@@ -159,8 +159,10 @@ namespace LyncAddOn.ViewModel
 
         public static BitmapSource GetWindowSnapshot(IntPtr handle)
         {
-            Bitmap windowBmp = GetWindowSnapshotBmp(handle);
-            return GetBmpSource(windowBmp);
+            using (Bitmap windowBmp = GetWindowSnapshotBmp(handle))
+            {
+                return GetBmpSource(windowBmp);
+            }
         }
 
         public static BitmapSource GetBmpSource(Bitmap bmp)
@@ -248,7 +250,10 @@ namespace LyncAddOn.ViewModel
                 {
                     appIcon = Imaging.CreateBitmapSourceFromHIcon(icon.Handle, new Int32Rect(0, 0, icon.Width, icon.Height), null);
                 }
-                snapShot = GetBmpSource(GetWindowSnapshotBmp(hWnd));
+                using (Bitmap windowBmp = GetWindowSnapshotBmp(hWnd))
+                {
+                    snapShot = GetBmpSource(windowBmp);
+                }
                 // A minimized window gets no snapshot and is listed with a null AppSnapshot.
                 if (Win32Helper.IsIconic(hWnd))
                 {

@@ -504,8 +504,9 @@ namespace LyncAddOn.ViewModel
 
         public void OnDial(Contact contact)
         {
-            //for sip:/tel:
-            Logging.LogMgr.LogMessage("Try to dial: " + contact.Uri.ToLower().Substring(4, contact.Uri.IndexOf('@') - 4) + ", call status: " + CallStatus);
+            //for sip:/tel:, where a tel: URI has no '@' and its number runs to the end
+            int numberEnd = contact.Uri.IndexOf('@') < 0 ? contact.Uri.Length : contact.Uri.IndexOf('@');
+            Logging.LogMgr.LogMessage("Try to dial: " + contact.Uri.ToLower().Substring(4, numberEnd - 4) + ", call status: " + CallStatus);
             // A new dial is ignored unless the previous call is fully disconnected, so only one
             // call is in progress at a time.
             if (CallStatus != LyncAddOn.Constant.CallConnectionStatus.DISCONNECTED)
@@ -515,7 +516,7 @@ namespace LyncAddOn.ViewModel
             this.CallStatus = CallConnectionStatus.DIALING;
             CurrentContact = contact;
             SharedAppOverlapped = false;
-            InvokeScript(JSFunctionName.dialTerminal, new Object[] { contact.Uri.ToLower().Substring(4, contact.Uri.IndexOf('@') - 4) });
+            InvokeScript(JSFunctionName.dialTerminal, new Object[] { contact.Uri.ToLower().Substring(4, numberEnd - 4) });
         }
 
         private ICommand _hangup;
@@ -854,6 +855,7 @@ namespace LyncAddOn.ViewModel
             // The flag is set together with the timer, so starting restarts the 60 s count and
             // stopping also suppresses a pending timeout.
             _beginLogin = bStart;
+            _timerLoginToPrivisionOKTimeOut.Stop();
             _timerLoginToPrivisionOKTimeOut.Enabled = bStart;
         }
 
@@ -891,9 +893,11 @@ namespace LyncAddOn.ViewModel
                 LogMgr.LogWarning("Page LoadCompleted url: " + dom.url);
                 if (dom.url.EndsWith("sslnavcancel.htm"))
                 {
+                    // Counted like any failed load, so a certificate that keeps being rejected
+                    // ends in the cannot-access message.
                     Application.Current.Dispatcher.BeginInvoke((Action)(()=>
                         {
-                            NavigateToPage();
+                            DelayRetryNavigate();
                         }));
                     return;
                 }
