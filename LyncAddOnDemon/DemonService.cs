@@ -22,7 +22,7 @@ namespace LyncAddOnDemon
         const string ADDON_2010_NAME = "LyncAddOn";
         const string ADDON_2013_NAME = "LyncAddOn2013";
         const string LYNC_HOOK_NAME_64 = "HookProxy";
-        const int DEFAUT_ADDON_TTIMEOUT = 30;
+        const int DEFAULT_ADDON_TIMEOUT = 30;
 
         /// <summary>
         /// Three-second interval. AutoReset is turned off in the constructor, so ticks never
@@ -35,9 +35,9 @@ namespace LyncAddOnDemon
         private string _plugin2013ExeFile;
         private string _lyncHook64ExeFile;
 
-        private EventWaitHandle _AddonOKEvent;
+        private EventWaitHandle _addonOKEvent;
         private DateTime _lastCheckTime = DateTime.Now;
-        private int _AddonTimeout;
+        private int _addonTimeout;
 
         private System.ComponentModel.IContainer components = null;
 
@@ -72,7 +72,7 @@ namespace LyncAddOnDemon
         /// </summary>
         private int GetAddonTimeout()
         {
-            int timeout = DEFAUT_ADDON_TTIMEOUT;
+            int timeout = DEFAULT_ADDON_TIMEOUT;
             try
             {
                 object timeoutInRegistry = Registry.GetValue(LYNCADDON_REG_MAIN_KEY, LYNCADDON_REG_TIMEOUT_KEY, null);
@@ -86,7 +86,7 @@ namespace LyncAddOnDemon
 
                 // if the value in registry is not valid, then use the default timeout value
                 if (timeout <= 0)
-                    timeout = DEFAUT_ADDON_TTIMEOUT;
+                    timeout = DEFAULT_ADDON_TIMEOUT;
 
                 LogMgr.LogMessage("AddonTimeout: " + timeout);
             }
@@ -110,10 +110,10 @@ namespace LyncAddOnDemon
 
             // GetAddonTimeout never returns 0 or less, so the registry is read only once per
             // service run.
-            if (_AddonTimeout == 0)
-                _AddonTimeout = GetAddonTimeout();
+            if (_addonTimeout == 0)
+                _addonTimeout = GetAddonTimeout();
 
-            Process[] pluginProcesss = GetPluginProcess();
+            Process[] pluginProcesses = GetPluginProcess();
             Process activeLyncProcess = null;
             bool bRunningPlugin = false;
             int activeSessionId = -1;
@@ -125,7 +125,7 @@ namespace LyncAddOnDemon
                 activeSessionId = activeLyncProcess.SessionId;
             }
 
-            foreach (Process proc in pluginProcesss)
+            foreach (Process proc in pluginProcesses)
             {
                 if (proc.SessionId == activeSessionId)
                 {
@@ -195,7 +195,7 @@ namespace LyncAddOnDemon
             }
 
 
-            foreach (Process proc in lyncProcesses.Concat(pluginProcesss))
+            foreach (Process proc in lyncProcesses.Concat(pluginProcesses))
                 proc.Dispose();
 
             // OnStop only clears this flag, so monitoring ends after the tick in progress.
@@ -230,24 +230,24 @@ namespace LyncAddOnDemon
 
         private Process[] GetPluginProcess()
         {
-            Process[] pluginProcesss = null;
+            Process[] pluginProcesses = null;
             if (LyncVersion.Equals("2010"))
             {
-                pluginProcesss = Process.GetProcessesByName(ADDON_2010_NAME);
+                pluginProcesses = Process.GetProcessesByName(ADDON_2010_NAME);
             }
             else if (LyncVersion.Equals("2013"))
             {
-                pluginProcesss = Process.GetProcessesByName(ADDON_2013_NAME);
+                pluginProcesses = Process.GetProcessesByName(ADDON_2013_NAME);
             }
             else
             {
-                Process[] plugin2010Processs = Process.GetProcessesByName(ADDON_2010_NAME);
-                Process[] plugin2013Processs = Process.GetProcessesByName(ADDON_2013_NAME);
-                pluginProcesss = new Process[plugin2010Processs.Length + plugin2013Processs.Length];
-                Array.Copy(plugin2010Processs, 0, pluginProcesss, 0, plugin2010Processs.Length);
-                Array.Copy(plugin2013Processs, 0, pluginProcesss, plugin2010Processs.Length, plugin2013Processs.Length);
+                Process[] plugin2010Processes = Process.GetProcessesByName(ADDON_2010_NAME);
+                Process[] plugin2013Processes = Process.GetProcessesByName(ADDON_2013_NAME);
+                pluginProcesses = new Process[plugin2010Processes.Length + plugin2013Processes.Length];
+                Array.Copy(plugin2010Processes, 0, pluginProcesses, 0, plugin2010Processes.Length);
+                Array.Copy(plugin2013Processes, 0, pluginProcesses, plugin2010Processes.Length, plugin2013Processes.Length);
             }
-            return pluginProcesss;
+            return pluginProcesses;
         }
 
         private string LyncVersion { get; set; }
@@ -284,31 +284,31 @@ namespace LyncAddOnDemon
         }
 
         /// <summary>
-        /// Heartbeat check. The add-on sets the shared event, and after _AddonTimeout seconds the
+        /// Heartbeat check. The add-on sets the shared event, and after _addonTimeout seconds the
         /// service tests it and then resets it. With a 30 s timeout, an event that stays unset for
         /// more than 30 s since the last check gets the add-on killed on the next 3 s tick.
         /// </summary>
         private void CheckAddonOK(Process addonProcess)
         {
             // If the event could not be created, add-ons are never health-checked.
-            if (_AddonOKEvent == null)
+            if (_addonOKEvent == null)
                 return;
 
             DateTime now = DateTime.Now;
             try
             {
-                if ((now - _lastCheckTime).TotalSeconds > _AddonTimeout)
+                if ((now - _lastCheckTime).TotalSeconds > _addonTimeout)
                 {
-                    if (_AddonOKEvent.WaitOne(0))
+                    if (_addonOKEvent.WaitOne(0))
                     {
                         _lastCheckTime = now;
-                        _AddonOKEvent.Reset();
+                        _addonOKEvent.Reset();
 
                         LogMgr.LogMessage("LyncAddon is alive!....", LogLevel.Debug);
                     }
                     else
                     {
-                        LogMgr.LogMessage(string.Format("....LyncAddon no responding morethan {0} seconds, will be killed!....", _AddonTimeout));
+                        LogMgr.LogMessage(string.Format("....LyncAddon no responding morethan {0} seconds, will be killed!....", _addonTimeout));
                         addonProcess.Kill();
                     }
                 }
@@ -336,11 +336,11 @@ namespace LyncAddOnDemon
                 bool newCreate = false;
                 // Starts unset. Manual reset keeps a signal from the add-on until CheckAddonOK
                 // clears it.
-                _AddonOKEvent = new EventWaitHandle(false,
+                _addonOKEvent = new EventWaitHandle(false,
                                                       EventResetMode.ManualReset,
                                                        "Global\\IsLyncAddonAlive", out newCreate, security);
 
-                if (_AddonOKEvent != null)
+                if (_addonOKEvent != null)
                 {
                     LogMgr.LogMessage("Create IsLyncAddonAlive synchronize Event succeed!");
                 }
@@ -367,10 +367,10 @@ namespace LyncAddOnDemon
 
         protected override void OnStop()
         {
-            if (_AddonOKEvent != null)
+            if (_addonOKEvent != null)
             {
-                _AddonOKEvent.Close();
-                _AddonOKEvent = null;
+                _addonOKEvent.Close();
+                _addonOKEvent = null;
                 LogMgr.LogMessage("IsLyncAddonAlive synchronize Event closed!");
             }
 

@@ -37,18 +37,17 @@ namespace LyncAddOnDemon
                 if (string.IsNullOrEmpty(fileName))
                     return;
 
-                string configFileName = fileName + ".config";
                 System.Configuration.Configuration configuration = System.Configuration.ConfigurationManager.OpenExeConfiguration(fileName);
                 if (configuration == null)
                     return;
 
-                string v = Context.Parameters["AutoFind"];
+                string autoFindParameter = Context.Parameters["AutoFind"];
                 // Any AutoFind value other than "false" (in any case), or none, turns on
                 // auto-discovery.
                 // Server is written only when auto-discovery is off.
-                bool b = (v != null && v.ToLower() == "false") ? false : true;
-                configuration.AppSettings.Settings["AUTO_FIND_SERVER"].Value = b.ToString();
-                if (!b)
+                bool autoFind = !(autoFindParameter != null && autoFindParameter.ToLower() == "false");
+                configuration.AppSettings.Settings["AUTO_FIND_SERVER"].Value = autoFind.ToString();
+                if (!autoFind)
                 {
                     string serverAddress = Context.Parameters["Server"];
                     configuration.AppSettings.Settings["SERVER_ADDRESS"].Value = serverAddress;
