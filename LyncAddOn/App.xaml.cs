@@ -448,9 +448,9 @@ namespace LyncAddOn
         private void LoadLyncString(int lyncLangCode)
         {
             // Format language code to 4 character hexadecimal string.
-            var languageCodeDec = Convert.ToString(lyncLangCode, 16).PadLeft(4, '0').ToUpper();
+            var languageCodeHex = Convert.ToString(lyncLangCode, 16).PadLeft(4, '0').ToUpper();
             // For example, 1033 becomes "0409", matching the Code attributes in the XML.
-            LogMgr.LogMessage("Lync current language Code: " + languageCodeDec);
+            LogMgr.LogMessage("Lync current language Code: " + languageCodeHex);
 
             Uri uri = new Uri("/Resource/LyncMUIStrings.xml", UriKind.Relative);
 
@@ -461,7 +461,7 @@ namespace LyncAddOn
             doc.Load(info.Stream);
 
             ResourceDictionary lyncStrDictionary = new ResourceDictionary();
-            var nodes = doc.SelectNodes(string.Format("//Lync2010/Language[@Code='{0}']/StringItem", languageCodeDec));
+            var nodes = doc.SelectNodes(string.Format("//Lync2010/Language[@Code='{0}']/StringItem", languageCodeHex));
             foreach (XmlNode node in nodes)
             {
                 var paraName = node.Attributes["ID"].Value;
@@ -473,7 +473,7 @@ namespace LyncAddOn
 
             LogMgr.LogMessage("Added lync2010 resource strings, Count: " + lyncStrDictionary.Count);
 
-            nodes = doc.SelectNodes(string.Format("//Lync2013/Language[@Code='{0}']/StringItem", languageCodeDec));
+            nodes = doc.SelectNodes(string.Format("//Lync2013/Language[@Code='{0}']/StringItem", languageCodeHex));
             foreach (XmlNode node in nodes)
             {
                 var paraName = node.Attributes["ID"].Value;

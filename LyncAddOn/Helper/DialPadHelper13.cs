@@ -126,7 +126,7 @@ namespace LyncAddOn.Helper
                 }
             }
 
-            IntPtr _lastEditBoxHwnds = IntPtr.Zero;
+            IntPtr _lastEditBoxHwnd = IntPtr.Zero;
             IntPtr _lastIdentifyHwnd = IntPtr.Zero;
 
             private bool IsInterestedEditBoxWnd(IntPtr hwnd)
@@ -135,7 +135,7 @@ namespace LyncAddOn.Helper
                 if (className != "RICHEDIT60W")
                     return false;
 
-                if (_lastEditBoxHwnds == hwnd)
+                if (_lastEditBoxHwnd == hwnd)
                     return true;
 
                 var parent1 = Win32Helper.GetParent(hwnd);
@@ -170,7 +170,7 @@ namespace LyncAddOn.Helper
                 if (!Win32Helper.GetClassName(parent6).StartsWith("HwndWrapper[LyncAddOn"))
                     return false;
 
-                _lastEditBoxHwnds = hwnd;
+                _lastEditBoxHwnd = hwnd;
                 _lastIdentifyHwnd = parent6;
 
                 return true;
@@ -207,8 +207,8 @@ namespace LyncAddOn.Helper
                     {
                         if (value.Length > 0) 
                         {
-                            char _key = value[value.Length - 1];
-                            if (!Char.IsDigit(_key) && _key != '*' && _key != '#')
+                            char key = value[value.Length - 1];
+                            if (!Char.IsDigit(key) && key != '*' && key != '#')
                                 return;
                         }
                         NotifyDialKey(value);

@@ -74,14 +74,14 @@ namespace LyncAddOn.Helper
             {
                 return false;
             }
-            ushort proi = ushort.MaxValue;
+            ushort lowestPriority = ushort.MaxValue;
             var ptr = pQueryResults;
             while (!ptr.Equals(IntPtr.Zero))
             {
                 recSRV = (SRVRecord)Marshal.PtrToStructure(ptr, typeof(SRVRecord));
-                if (recSRV.wType == DNS_TYPE_SRV && recSRV.wPriority < proi)
+                if (recSRV.wType == DNS_TYPE_SRV && recSRV.wPriority < lowestPriority)
                 {
-                    proi = recSRV.wPriority;
+                    lowestPriority = recSRV.wPriority;
                     address = Marshal.PtrToStringAuto(recSRV.pNameTarget);
                     port = recSRV.wPort;
                 }

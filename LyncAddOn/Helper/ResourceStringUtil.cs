@@ -7,7 +7,7 @@ namespace LyncAddOn.Helper
 {
     public class ResourceStringUtil
     {
-        static Dictionary<string, string> _defautEngLyncRes = new Dictionary<string, string>()
+        static Dictionary<string, string> _defaultEngLyncRes = new Dictionary<string, string>()
         {
             {"LYNC2010_DIALPAD_CLOSE", "Close"},
             {"LYNC2010_DIALPAD_MESSAGE", "Message"},
@@ -26,11 +26,11 @@ namespace LyncAddOn.Helper
                 if (type == ShareType.UnknownShareType)
                     continue;
 
-                string LyncResIDName = "LYNC2013_CMDSTR_" + type.ToString().ToUpper();
+                string lyncResIDName = "LYNC2013_CMDSTR_" + type.ToString().ToUpper();
                 object tmpStr = null;
                 try
                 {
-                    LyncResID lyncResID = (LyncResID)Enum.Parse(typeof(LyncResID), LyncResIDName);
+                    LyncResID lyncResID = (LyncResID)Enum.Parse(typeof(LyncResID), lyncResIDName);
                     tmpStr = GetLyncResString(lyncResID);
                 }
                 catch (Exception)
@@ -50,7 +50,7 @@ namespace LyncAddOn.Helper
             string retStr = Application.Current.TryFindResource(resID.ToString()) as string;
             if (retStr == null)
             {
-                _defautEngLyncRes.TryGetValue(resID.ToString(), out retStr);
+                _defaultEngLyncRes.TryGetValue(resID.ToString(), out retStr);
             }
             return retStr;
         }

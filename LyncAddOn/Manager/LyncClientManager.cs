@@ -112,8 +112,8 @@ namespace LyncAddOn.Manager
             {
                 while (true)
                 {
-                    IntPtr LyncMainWnd = Win32Helper.FindWindow("CommunicatorMainWindowClass", null); //CommunicatorMainWindowClass
-                    if (LyncMainWnd != IntPtr.Zero)
+                    IntPtr lyncMainWnd = Win32Helper.FindWindow("CommunicatorMainWindowClass", null); //CommunicatorMainWindowClass
+                    if (lyncMainWnd != IntPtr.Zero)
                     {
                         // A client object in the Invalid state is treated like a missing one and
                         // rebuilt on the next poll.
@@ -125,7 +125,7 @@ namespace LyncAddOn.Manager
                                 InitializeLyncClientObject();
                                 if (LyncClientObject != null)
                                 {
-                                    MsgHookWnd.HookLync(LyncMainWnd);
+                                    MsgHookWnd.HookLync(lyncMainWnd);
 
                                 }
                             }));

@@ -39,11 +39,11 @@ namespace LyncAddOn.Manager
         /// </summary>
         private List<Conversation> _lstRMXConversation = new List<Conversation>();
 
-        public bool IsContainConversation(Conversation conver)
+        public bool IsContainConversation(Conversation conversation)
         {
             // A null conversation is reported as not tracked instead of being passed to the list
             // lookup.
-            return conver != null && _lstRMXConversation.Contains(conver);
+            return conversation != null && _lstRMXConversation.Contains(conversation);
         }
 
         /// <summary>
@@ -53,8 +53,8 @@ namespace LyncAddOn.Manager
         /// <param name="e"></param>
         public void LyncConversationRemoved(Object sender, ConversationManagerEventArgs e)
         {
-            int hasCode = e.Conversation.GetHashCode();
-            LogMgr.LogMessage(string.Format("On Lync-Conversation Removed. --Hash=[{0}]", hasCode));
+            int hashCode = e.Conversation.GetHashCode();
+            LogMgr.LogMessage(string.Format("On Lync-Conversation Removed. --Hash=[{0}]", hashCode));
 
             // Every added conversation got the participant handler, so it is detached from each
             // removed one, tracked or not, and none holds a reference back to this manager.
@@ -68,7 +68,7 @@ namespace LyncAddOn.Manager
 
                 if (ConversationRemoved != null)
                 {
-                    LogMgr.LogMessage("Raise VMR conversation removed. --" + hasCode);
+                    LogMgr.LogMessage("Raise VMR conversation removed. --" + hashCode);
                     ConversationRemoved(e.Conversation);
                 }
             }
@@ -81,21 +81,21 @@ namespace LyncAddOn.Manager
         /// <param name="e"></param>
         public void LyncConversationAdded(Object sender, ConversationManagerEventArgs e)
         {
-            int hasCode = e.Conversation.GetHashCode();
-            LogMgr.LogMessage(string.Format("On Lync-Conversation Added. --Hash=[{0}]", hasCode));
+            int hashCode = e.Conversation.GetHashCode();
+            LogMgr.LogMessage(string.Format("On Lync-Conversation Added. --Hash=[{0}]", hashCode));
             // Subscribe before scanning current participants so a meeting participant joining
             // later still gets detected.
             e.Conversation.ParticipantAdded += Conversation_ParticipantAdded;
             var participants = e.Conversation.Participants;
             foreach (var participant in participants)
             {
-                LogMgr.LogMessage(string.Format("Conversatoin[{0}]'s participant: {1}.", hasCode, participant.Contact.Uri));
+                LogMgr.LogMessage(string.Format("Conversation[{0}]'s participant: {1}.", hashCode, participant.Contact.Uri));
                 // Only the first matching participant counts; the loop stops so the added event
                 // fires once.
                 if (!participant.IsSelf && ProvisionManager.Instance.ProvisionModel.AddonMeetingPattern.IsMatch(participant.Contact.Uri))
                 {
-                    LogMgr.LogMessage("Matched MeetingPattern --- Raise VMR conversation added. --" + hasCode);
-                    OnRMXConersationAdded(e.Conversation, participant);
+                    LogMgr.LogMessage("Matched MeetingPattern --- Raise VMR conversation added. --" + hashCode);
+                    OnRMXConversationAdded(e.Conversation, participant);
                     break;
                 }
             }
@@ -118,7 +118,7 @@ namespace LyncAddOn.Manager
                 if (ProvisionManager.Instance.ProvisionModel.AddonMeetingPattern.IsMatch(e.Participant.Contact.Uri) && !_lstRMXConversation.Contains(e.Participant.Conversation))
                 {
                     LogMgr.LogMessage("Raise VMR conversation added, because participant added");
-                    OnRMXConersationAdded(e.Participant.Conversation, e.Participant);
+                    OnRMXConversationAdded(e.Participant.Conversation, e.Participant);
                 }
             }
         }
@@ -127,7 +127,7 @@ namespace LyncAddOn.Manager
         /// VMR会话添加
         /// </summary>
         /// <param name="con"></param>
-        private void OnRMXConersationAdded(Conversation con, Participant participant)
+        private void OnRMXConversationAdded(Conversation con, Participant participant)
         {
             // Single place that guards against duplicates; both detection paths go through here.
             if (!_lstRMXConversation.Contains(con))

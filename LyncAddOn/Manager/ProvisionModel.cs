@@ -26,8 +26,8 @@ namespace LyncAddOn.Manager
 
         public string ServerSrvPrefix
         {
-            get { return _ServerSrvPrefix; }
-            set { _ServerSrvPrefix = value; OnPropertyChanged("ServerSrvPrefix"); }
+            get { return _serverSrvPrefix; }
+            set { _serverSrvPrefix = value; OnPropertyChanged("ServerSrvPrefix"); }
         }
 
         public bool AutoFindServer
@@ -36,12 +36,12 @@ namespace LyncAddOn.Manager
             set { _autoFindServer = value; OnPropertyChanged("AutoFindServer"); }
         }
 
-        string _ServerAddress;
+        string _serverAddress;
         public string ServerAddress
         {
             get
             {
-                return _ServerAddress;
+                return _serverAddress;
             }
 
             set
@@ -52,8 +52,8 @@ namespace LyncAddOn.Manager
                 string filetime = "t=" + DateTime.Now.ToFileTimeUtc().ToString();
                 value = value + "&" + filetime;
                 Logging.LogMgr.LogMessage(String.Format("CSS Server address changed: \r\n\t Current: {0} \r\n\t New: {1}",
-                _ServerAddress, value));
-                _ServerAddress = value;
+                _serverAddress, value));
+                _serverAddress = value;
                 OnPropertyChanged("ServerAddress");
             }
         }
@@ -83,7 +83,7 @@ namespace LyncAddOn.Manager
         /// backspaces.
         /// </summary>
         Regex _addonMeetingPattern = new Regex("\b\b");// non-visible
-        string _ServerSrvPrefix = "_css._tcp.";
+        string _serverSrvPrefix = "_css._tcp.";
         bool _autoFindServer = true;
 
         /// <summary>

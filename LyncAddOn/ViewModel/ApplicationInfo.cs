@@ -119,10 +119,10 @@ namespace LyncAddOn.ViewModel
                 {
                     foreach (var item in appHWNDs)
                     {
-                        IntPtr hwnd1 = (IntPtr)Int32.Parse(item.Key);
+                        IntPtr hwnd = (IntPtr)Int32.Parse(item.Key);
                         // The return value is ignored; the method is called directly here rather
                         // than by a window enumeration.
-                        EnumWindowsProc(hwnd1, IntPtr.Zero);
+                        EnumWindowsProc(hwnd, IntPtr.Zero);
                     }
                 }
             }
