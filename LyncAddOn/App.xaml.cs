@@ -76,7 +76,7 @@ namespace LyncAddOn
             {
                 if (referencedAssembly.FullName.Substring(0, referencedAssembly.FullName.IndexOf(",")) == assemblyName)
                 {
-                    if (!assemblyName.Equals("Microsoft.Lync.Model") && !assemblyName.Equals("Microsoft.Office.Uc"))
+                    if (!assemblyName.Equals(StringConstant.LYNC_MODEL_ASSEMBLY) && !assemblyName.Equals(StringConstant.LYNC_UC_ASSEMBLY))
                     {
                         break;
                     }

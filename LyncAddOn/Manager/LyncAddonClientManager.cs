@@ -253,8 +253,8 @@ namespace LyncAddOn.Manager
         {
             get
             {
-                return App.IsLync2013Mode ? "HKEY_CURRENT_USER\\SOFTWARE\\Microsoft\\Office\\15.0\\Lync"
-                        : "HKEY_CURRENT_USER\\SOFTWARE\\Microsoft\\Communicator";
+                return App.IsLync2013Mode ? StringConstant.LYNC_2013_REG_CU_ROOT
+                        : StringConstant.LYNC_2010_REG_CU_ROOT;
             }
         }
 
@@ -289,8 +289,8 @@ namespace LyncAddOn.Manager
                     // The install directory is read from the machine-wide hive, while RootRegKey
                     // points at the current user. GetValue returns null when the key is absent, so
                     // the cache stays empty and the next read tries again.
-                    string regPath = App.IsLync2013Mode ? "HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Office\\15.0\\Lync" : "HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Communicator";
-                    _lyncInstallPath = (string)Registry.GetValue(regPath, "InstallationDirectory",
+                    string regPath = App.IsLync2013Mode ? StringConstant.LYNC_2013_REG_LM_ROOT : StringConstant.LYNC_2010_REG_LM_ROOT;
+                    _lyncInstallPath = (string)Registry.GetValue(regPath, StringConstant.LYNC_REG_PATH_KEY,
                         string.Empty);
                 }
                 return _lyncInstallPath;

@@ -40,7 +40,7 @@ namespace LyncAddOn.Manager
         public void Initialize()
         {
             //保存密码配置
-            KeyValueConfigurationElement isSavePasswordObj = App.AppConfig.AppSettings.Settings["SAVE_PASSWORD"];
+            KeyValueConfigurationElement isSavePasswordObj = App.AppConfig.AppSettings.Settings[StringConstant.SAVE_PASSWORD];
             if (isSavePasswordObj == null)
             {
                 this.ProvisionModel.SavePassword = false;
@@ -60,17 +60,17 @@ namespace LyncAddOn.Manager
             }
 
             //用户名配置
-            KeyValueConfigurationElement loginNameObj = App.AppConfig.AppSettings.Settings["USER_NAME"];
+            KeyValueConfigurationElement loginNameObj = App.AppConfig.AppSettings.Settings[StringConstant.USER_NAME];
             this.ProvisionModel.UserName = loginNameObj == null ? string.Empty : loginNameObj.Value;
 
             //用户密码配置
-            KeyValueConfigurationElement passwordObj = App.AppConfig.AppSettings.Settings["PASSWORD"];
+            KeyValueConfigurationElement passwordObj = App.AppConfig.AppSettings.Settings[StringConstant.PASSWORD];
             // The password is stored encrypted; an absent or empty entry yields an empty password
             // without calling Decrypt.
             this.ProvisionModel.Password = passwordObj == null || string.IsNullOrEmpty(passwordObj.Value) ? string.Empty : Helper.AESCryptoUtil.Decrypt(passwordObj.Value);
 
             //自动发现服务器设置
-            KeyValueConfigurationElement autoFindObj = App.AppConfig.AppSettings.Settings["AUTO_FIND_SERVER"];
+            KeyValueConfigurationElement autoFindObj = App.AppConfig.AppSettings.Settings[StringConstant.AUTO_FIND_SERVER];
             // Case-insensitive compare, so "True" and "TRUE" both enable auto-discovery; an absent
             // entry keeps the shipped default, on.
             this.ProvisionModel.AutoFindServer = autoFindObj == null || autoFindObj.Value.ToLower() == "true";
@@ -86,20 +86,20 @@ namespace LyncAddOn.Manager
             switch (e.PropertyName)
             {
                 case "SavePassword":
-                    SaveToConfig("SAVE_PASSWORD",this.ProvisionModel.SavePassword.ToString());
+                    SaveToConfig(StringConstant.SAVE_PASSWORD,this.ProvisionModel.SavePassword.ToString());
                     // Turning the option off also drops the stored password.
                     if (!this.ProvisionModel.SavePassword)
                     {
-                        SaveToConfig("PASSWORD", string.Empty);
+                        SaveToConfig(StringConstant.PASSWORD, string.Empty);
                     }
                     break;
                 case "UserName":
-                    SaveToConfig("USER_NAME",this.ProvisionModel.UserName);
+                    SaveToConfig(StringConstant.USER_NAME,this.ProvisionModel.UserName);
                     break;
                 case "Password":
                     // Stored only while the option is on, and encrypted so the config never holds
                     // the plain password.
-                    SaveToConfig("PASSWORD",this.ProvisionModel.SavePassword ? Helper.AESCryptoUtil.Encrypt(this.ProvisionModel.Password) : string.Empty);
+                    SaveToConfig(StringConstant.PASSWORD,this.ProvisionModel.SavePassword ? Helper.AESCryptoUtil.Encrypt(this.ProvisionModel.Password) : string.Empty);
                     break;
             }
         }
@@ -162,7 +162,7 @@ namespace LyncAddOn.Manager
             {
                 // With auto-discovery off, the address comes from the config; without the key the
                 // address is left as it is.
-                KeyValueConfigurationElement serverAddr = App.AppConfig.AppSettings.Settings["SERVER_ADDRESS"];
+                KeyValueConfigurationElement serverAddr = App.AppConfig.AppSettings.Settings[StringConstant.SERVER_ADDRESS];
                 if (serverAddr != null)
                 {
                     this.ProvisionModel.ServerAddress = serverAddr.Value;

@@ -1,4 +1,5 @@
 using System.Windows;
+using LyncAddOn.Constant;
 
 namespace LyncAddOn.View
 {
@@ -12,7 +13,7 @@ namespace LyncAddOn.View
             InitializeComponent();
 
             // Prefills the text box with the configured server address so the user only edits it.
-            this.TxtServer.Text = App.AppConfig.AppSettings.Settings["SERVER_ADDRESS"].Value;
+            this.TxtServer.Text = App.AppConfig.AppSettings.Settings[StringConstant.SERVER_ADDRESS].Value;
         }
 
         private void BtnCancel_Click(object sender, RoutedEventArgs e)

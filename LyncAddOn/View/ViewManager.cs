@@ -9,6 +9,7 @@ using Microsoft.Lync.Model.Extensibility;
 using Microsoft.Lync.Model;
 using Logging;
 using LyncAddOn.Manager;
+using LyncAddOn.Constant;
 
 namespace LyncAddOn.View
 {
@@ -76,8 +77,8 @@ namespace LyncAddOn.View
                 // are ignored.
                 if (_dpiRatio == 0)
                 {
-                    int dpi = (int)Microsoft.Win32.Registry.GetValue(@"HKEY_CURRENT_USER\Control Panel\Desktop",
-                 "LogPixels", 96);
+                    int dpi = (int)Microsoft.Win32.Registry.GetValue(StringConstant.SYS_DPI_ADDR,
+                 StringConstant.SYS_DPI_NAME, 96);
 
                     LogMgr.LogMessage("Current user DPI: " + dpi);
 
