@@ -197,7 +197,7 @@ namespace Logging
                 return;
             // Exists returns null instead of creating a logger, so only loggers already declared
             // in the configuration can be used here.
-            ILog logger = LogManager.Exists(loggerName.ToString());
+            ILog logger = LogManager.Exists(loggerName);
             if (logger == null)
             {
                 // The warning goes to the current default logger, because the named one is

@@ -64,7 +64,6 @@ namespace LyncAddOn
         /// </summary>
         static Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
         {
-            Assembly result;
             string specifiedDllFile = "";
             // Keeps the simple name, the text before the first comma of the full display name, or
             // the whole name when it has none.
@@ -95,8 +94,7 @@ namespace LyncAddOn
                 return null;
             }
 
-            result = Assembly.LoadFrom(specifiedDllFile);
-            return result;
+            return Assembly.LoadFrom(specifiedDllFile);
         }
 
 
@@ -335,8 +333,7 @@ namespace LyncAddOn
                 ExeConfigurationFileMap exeConfigurationFileMap = new ExeConfigurationFileMap();
                 exeConfigurationFileMap.ExeConfigFilename = cfgFile;
 
-                Configuration myConfiguration = ConfigurationManager.OpenMappedExeConfiguration(exeConfigurationFileMap, ConfigurationUserLevel.None);
-                return myConfiguration;
+                return ConfigurationManager.OpenMappedExeConfiguration(exeConfigurationFileMap, ConfigurationUserLevel.None);
             }
             catch (Exception ex)
             {
@@ -353,8 +350,7 @@ namespace LyncAddOn
             LogMgr.LogMessage("Initialize global message tray icon.");
             // Parse icon file from embedded resource
             var uri = new Uri("pack://application:,,,/Resource/Image/TrayError.ico");
-            Stream iconStream;
-            iconStream = Application.GetResourceStream(uri).Stream;
+            Stream iconStream = Application.GetResourceStream(uri).Stream;
 
             _globalMessagesIcon = new System.Windows.Forms.NotifyIcon();
             _globalMessagesIcon.Icon = new System.Drawing.Icon(iconStream);
@@ -428,14 +424,9 @@ namespace LyncAddOn
         /// </summary>
         public void LoadAddonLangFile(string lang)
         {
-            ResourceDictionary resDic = null;
-
             //load the default file
-            if (resDic == null)
-            {
-                var uri1 = new Uri("\\Resource\\Lang\\Lang_en-US.xaml", UriKind.Relative);
-                resDic = Application.LoadComponent(uri1) as ResourceDictionary;
-            }
+            var uri = new Uri("\\Resource\\Lang\\Lang_en-US.xaml", UriKind.Relative);
+            ResourceDictionary resDic = Application.LoadComponent(uri) as ResourceDictionary;
 
             //replace the current localization file
             Application.Current.Resources.MergedDictionaries[0] = resDic;

@@ -86,8 +86,7 @@ namespace LyncAddOn.Manager
             // Subscribe before scanning current participants so a meeting participant joining
             // later still gets detected.
             e.Conversation.ParticipantAdded += Conversation_ParticipantAdded;
-            var participants = e.Conversation.Participants;
-            foreach (var participant in participants)
+            foreach (var participant in e.Conversation.Participants)
             {
                 LogMgr.LogMessage(string.Format("Conversation[{0}]'s participant: {1}.", hashCode, participant.Contact.Uri));
                 // Only the first matching participant counts; the loop stops so the added event

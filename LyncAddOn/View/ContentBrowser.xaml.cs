@@ -121,7 +121,7 @@ namespace LyncAddOn.View
             var hwnd = new WindowInteropHelper(this).Handle;
 
             // Remove the system menu and turn the window into a child window
-            int style = (int)Win32Helper.GetWindowLong(hwnd, (int)Win32Helper.GetWindowLongFields.GWL_STYLE);
+            int style = Win32Helper.GetWindowLong(hwnd, (int)Win32Helper.GetWindowLongFields.GWL_STYLE);
             style &= ~(int)Win32Helper.WindowStyles.WS_SYSMENU;
             style |= (int)Win32Helper.WindowStyles.WS_CHILD;
             Win32Helper.SetWindowLong(hwnd, (int)Win32Helper.GetWindowLongFields.GWL_STYLE, style);

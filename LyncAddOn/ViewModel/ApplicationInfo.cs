@@ -235,7 +235,6 @@ namespace LyncAddOn.ViewModel
             }
 
             string curTitle = Win32Helper.GetWindowText(hWnd);
-            string className  = Win32Helper.GetClassName(hWnd);
             if (string.IsNullOrEmpty(curTitle))
             {
                 // Untitled windows are labeled by hex handle, e.g. handle 65552 shows as "10010".

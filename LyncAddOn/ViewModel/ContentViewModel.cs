@@ -630,8 +630,7 @@ namespace LyncAddOn.ViewModel
             LyncAddOn.Manager.ProvisionManager.Instance.ProvisionModel.PropertyChanged += new PropertyChangedEventHandler(ProvisionModel_PropertyChanged);
             Client.LoadCompleted += new LoadCompletedEventHandler(Client_LoadCompleted);
             Binding b = new Binding("IsCallConnected");
-            IValueConverter booleanConverter = new BooleanToVisibilityConverter();
-            b.Converter = booleanConverter;
+            b.Converter = new BooleanToVisibilityConverter();
             // The window is visible only while a call is connected.
             wnd.SetBinding(Window.VisibilityProperty, b);
         }
@@ -755,8 +754,7 @@ namespace LyncAddOn.ViewModel
             Uri thisUri;
             // An invalid or relative server address skips navigation entirely and shows the
             // cannot-access message with a reload action.
-            bool valiUri = Uri.TryCreate(ProvisionManager.Instance.ProvisionModel.ServerAddress, UriKind.Absolute, out thisUri);
-            if (valiUri)
+            if (Uri.TryCreate(ProvisionManager.Instance.ProvisionModel.ServerAddress, UriKind.Absolute, out thisUri))
             {
                 try
                 {
@@ -990,7 +988,7 @@ namespace LyncAddOn.ViewModel
                 {
                     if (WebSiteStatus == EnumWebSiteStatus.WebPluginLoaded)  //prevent null ref exception
                     {
-                        var resultFromJS = _contentClient.InvokeScript(funcName.ToString(), args);
+                        _contentClient.InvokeScript(funcName.ToString(), args);
                         LogMgr.LogMessage(String.Format("InvokeScript [{0}] return.", funcName.ToString()));
                     }
                     else
